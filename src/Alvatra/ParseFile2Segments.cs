@@ -347,7 +347,7 @@ namespace Calvirix.Hipaa.App.Hipaa2ExcelBatchWF.Alvatra
                         if (line.StartsWith(sIEA))
                         {
                             // Write out file and state
-                            string outfile = Util.DiskIO.NthFileName(infile, NthFile++);
+                            string outfile = Util.DiskIO.NthFileName(Path.Combine(outFolder, Path.GetFileName(infile)), NthFile++);
                             File.WriteAllText(outfile, sb.ToString());
                             outFiles.Add(outfile);
                             sb.Clear();
