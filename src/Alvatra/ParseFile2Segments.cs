@@ -376,7 +376,6 @@ namespace Calvirix.Hipaa.App.Hipaa2ExcelBatchWF.Alvatra
             for( int i = 0; i < Segments.Count; i ++ )
             {
                 string seg = Segments[ i ];
-                string id3 = seg.Substring( 0, 3 ); 
                 if( seg.Substring(0, 3) == "RDM" 
                     && ( i + 2 < Segments.Count ) 
                     && Segments[ i + 2 ].Substring( 0, 2 ) == "LX" 
